@@ -221,7 +221,7 @@ public class JobTests
     [Fact]
     public void SpreadReachesSevenCellsAndSkipsLaughingAndTiredPawns()
     {
-        Pawn source = Spawn(), near = Spawn(x: 7), far = Spawn(x: 8), tired = Spawn(x: 3), laughing = Spawn(x: 5);
+        Pawn source = Spawn(), near = Spawn(x: 7), far = Spawn(x: 8), tired = Spawn(x: 3), laughing = Spawn(x: -5);
         tired.health.AddHediff(MCRDefOf.MCR_TiredFromLaughing);
         BellyLaughUtility.StartBellyLaugh(laughing, 100);
         BellyLaughUtility.StartBellyLaugh(source, 600);
