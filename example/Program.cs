@@ -48,7 +48,7 @@ mote.Draw();
 
 GameComponent component = game.components.Single();
 Hediff laugh = bob.health.hediffSet.hediffs.Single(h => h.def.defName == "MCR_BellyLaughingHediff");
-Console.WriteLine("2/6. Saved: " + Scribe.Save(component, "component") + " " + Scribe.Save(laugh, "hediff"));
+
 GameComponent loadedComponent = (GameComponent)Activator.CreateInstance(component.GetType(), game);
 Hediff loadedLaugh = HediffMaker.MakeHediff(laugh.def, bob);
 Scribe.Load(loadedComponent, Scribe.Save(component, "component"));
@@ -62,7 +62,6 @@ Console.WriteLine("9. Situational thoughts: Ann " + Names(ann.needs.mood.thought
 ann.story.traits.allTraits.Clear();
 game.Tick(120);
 Console.WriteLine("2. Ann lost MCR_Idiot, abilities: " + Names(ann.abilities.abilities.Select(a => a.def)));
-Console.WriteLine("10. Sounds played: " + string.Join(", ", Log.Lines.Where(l => l.StartsWith("Played"))));
 Console.WriteLine("Errors logged: " + Log.Lines.Count(l => l.StartsWith("Error")));
 
 Pawn Spawn(string race, string name, int x, int z, float mood, params string[] traits)

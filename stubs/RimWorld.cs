@@ -104,7 +104,6 @@ public class MemoryThoughtHandler
 
     public MemoryThoughtHandler(Pawn pawn) => this.pawn = pawn;
 
-    /// <summary>A memory of the same def about the same other pawn is refreshed to age 0, else the def's thoughtClass is added.</summary>
     public void TryGainMemory(ThoughtDef def, Pawn otherPawn = null)
     {
         Thought_Memory same = Memories.FirstOrDefault(memory => memory.def == def && memory.otherPawn == otherPawn);
@@ -140,7 +139,6 @@ public class ThoughtHandler
         memories = new MemoryThoughtHandler(pawn);
     }
 
-    /// <summary>The thoughts whose worker finds them active for this pawn now.</summary>
     public List<ThoughtDef> ActiveSituationalThoughts => DefDatabase<ThoughtDef>.AllDefs.Where(def => def.Worker?.CurrentState(pawn).Active ?? false).ToList();
 }
 
@@ -178,7 +176,6 @@ public class Pawn_RelationsTracker
 
     public Pawn_RelationsTracker(Pawn pawn) => this.pawn = pawn;
 
-    /// <summary>The opinion the host set, plus the opinion offsets of social memories about the other pawn.</summary>
     public int OpinionOf(Pawn other) => (opinions.TryGetValue(other, out int opinion) ? opinion : 0)
         + (int)pawn.needs.mood.thoughts.memories.Memories.OfType<Thought_MemorySocial>().Where(memory => memory.otherPawn == other).Sum(memory => memory.OpinionOffset());
 }
@@ -250,7 +247,6 @@ public class Ability
         }
     }
 
-    /// <summary>Casts when every effect comp finds the target valid and applicable, then applies them all.</summary>
     public bool Activate(LocalTargetInfo target, LocalTargetInfo dest)
     {
         List<CompAbilityEffect> effects = comps.OfType<CompAbilityEffect>().ToList();
@@ -281,7 +277,6 @@ public class Pawn_AbilityTracker
 
 public static class MoteMaker
 {
-    /// <summary>Spawns the def's thingClass on the thing's map, attached to the thing.</summary>
     public static Mote MakeAttachedOverlay(Thing thing, ThingDef moteDef, Vector3 offset, float scale = 1f, float solidTimeOverride = -1f)
     {
         MoteAttached mote = (MoteAttached)Activator.CreateInstance(moteDef.thingClass);

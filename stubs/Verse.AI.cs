@@ -29,7 +29,6 @@ public class MentalStateHandler
 
     public MentalStateHandler(Pawn pawn) => this.pawn = pawn;
 
-    /// <summary>Makes the def's stateClass; a pawn already in a state only changes state when forced.</summary>
     public bool TryStartMentalState(MentalStateDef stateDef, string reason = null, bool forced = false, bool forceWake = false)
     {
         if (CurState != null && !forced)

@@ -34,7 +34,6 @@ public class Thing
 
     public virtual Vector3 DrawPos => new Vector3(Position.x, 0f, Position.z);
 
-    /// <summary>True once every interval ticks, offset by the thing's id so things spread out.</summary>
     public bool IsHashIntervalTick(int interval) => (Find.TickManager.TicksGame + thingIDNumber) % interval == 0;
 
     public virtual void Tick()
@@ -150,7 +149,6 @@ public class HediffSet
 
 public static class HediffMaker
 {
-    /// <summary>Makes the def's hediffClass and, for a hediff with comps, one comp per comp properties.</summary>
     public static Hediff MakeHediff(HediffDef def, Pawn pawn)
     {
         Hediff hediff = (Hediff)Activator.CreateInstance(def.hediffClass);
@@ -254,7 +252,6 @@ public class Mote : Thing
 
     public void Draw() => DrawAt(DrawPos);
 
-    /// <summary>The plain mote draw: the def's own graphic.</summary>
     protected virtual void DrawAt(Vector3 drawLoc, bool flip = false) => Log.Message($"Drew {def.defName} graphic {def.graphicData.texPath}");
 }
 

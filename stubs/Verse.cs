@@ -127,7 +127,6 @@ public static class PlayDataLoader
 
     internal static bool bindingDefOfs;
 
-    /// <summary>The nearest folder at or above the program's own that holds About/About.xml.</summary>
     public static string FindModFolder()
     {
         string folder = AppContext.BaseDirectory;
@@ -139,7 +138,6 @@ public static class PlayDataLoader
         return folder;
     }
 
-    /// <summary>Loads the core data, then the mod's assemblies, defs and Keyed text, and binds [DefOf] classes.</summary>
     public static void LoadAllPlayData(string folder)
     {
         modFolder = folder;
@@ -210,7 +208,6 @@ public static class PlayDataLoader
         }
     }
 
-    /// <summary>Reads text, a Type name, an enum, a number or bool, an li list, or an object whose declared fields are set.</summary>
     private static object Parse(XElement element, Type type)
     {
         string className = (string)element.Attribute("Class");
@@ -263,7 +260,6 @@ public static class Translator
 
 public static class ContentFinder<T> where T : class
 {
-    /// <summary>Textures/&lt;itemPath&gt;.png of the mod, or null when it is absent.</summary>
     public static T Get(string itemPath, bool reportFailure = true)
     {
         if (File.Exists(Path.Combine(PlayDataLoader.modFolder, "Textures", itemPath + ".png")))
@@ -343,7 +339,6 @@ public class Game
 
     public readonly List<GameComponent> components;
 
-    /// <summary>Becomes the current game and makes every GameComponent of the loaded assemblies.</summary>
     public Game()
     {
         Current.Game = this;
@@ -353,7 +348,6 @@ public class Game
 
     public T GetComponent<T>() where T : GameComponent => components.OfType<T>().FirstOrDefault();
 
-    /// <summary>Each tick runs the game components, then every spawned thing.</summary>
     public void Tick(int ticks = 1)
     {
         for (int i = 0; i < ticks; i++)
@@ -472,7 +466,6 @@ public static class Scribe
 
     internal static XElement node;
 
-    /// <summary>Saves what the object's ExposeData looks at into a new XML element.</summary>
     public static XElement Save(IExposable exposable, string label)
     {
         node = new XElement(label);
@@ -496,7 +489,6 @@ public static class Scribe
 
 public static class Scribe_Values
 {
-    /// <summary>A value equal to its default is not written; a missing value loads as the default.</summary>
     public static void Look<T>(ref T value, string label, T defaultValue = default)
     {
         if (Scribe.mode == LoadSaveMode.Saving && !Equals(value, defaultValue))
