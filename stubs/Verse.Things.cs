@@ -154,12 +154,12 @@ public static class HediffMaker
         Hediff hediff = (Hediff)Activator.CreateInstance(def.hediffClass);
         hediff.def = def;
         hediff.pawn = pawn;
-        foreach (HediffCompProperties props in def.comps)
+        foreach (HediffCompProperties props in hediff is HediffWithComps ? def.comps : Enumerable.Empty<HediffCompProperties>())
         {
             HediffComp comp = (HediffComp)Activator.CreateInstance(props.compClass);
             comp.props = props;
             comp.CompPostMake();
-            (hediff as HediffWithComps)?.comps.Add(comp);
+            ((HediffWithComps)hediff).comps.Add(comp);
         }
 
         return hediff;

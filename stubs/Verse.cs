@@ -153,6 +153,7 @@ public static class PlayDataLoader
             }
         }
 
+        AllTypes = assemblies.SelectMany(assembly => assembly.GetTypes()).ToList();
         using (Stream core = typeof(Def).Assembly.GetManifestResourceStream("Core.xml"))
         {
             LoadDefs(XDocument.Load(core));
@@ -189,7 +190,7 @@ public static class PlayDataLoader
         bindingDefOfs = false;
     }
 
-    internal static IEnumerable<Type> AllTypes => assemblies.SelectMany(assembly => assembly.GetTypes());
+    internal static List<Type> AllTypes = new List<Type>();
 
     internal static Type TypeNamed(string name) => AllTypes.FirstOrDefault(type => type.FullName == name || type.Name == name);
 

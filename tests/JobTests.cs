@@ -290,7 +290,7 @@ public class JobTests
     [Fact]
     public void Job9_IdiotMoodIsActiveExactlyWithTheTrait()
     {
-        Assert.Contains(MCRDefOf.MCR_BellyLaugh_Idiot.defName.Replace("BellyLaugh_Idiot", "IdiotMood"), Spawn(traits: "MCR_Idiot").needs.mood.thoughts.ActiveSituationalThoughts.Select(d => d.defName));
+        Assert.Contains("MCR_IdiotMood", Spawn(traits: "MCR_Idiot").needs.mood.thoughts.ActiveSituationalThoughts.Select(d => d.defName));
         Assert.Empty(Spawn(x: 1).needs.mood.thoughts.ActiveSituationalThoughts);
     }
 
