@@ -57,26 +57,26 @@ public static class BellyLaughUtility
 
         // A new hediff takes its duration from the Disappears comp when its def has one; otherwise
         // the def's own settings decide.
-        Hediff firstHediffOfDef = pawn.health.hediffSet.GetFirstHediffOfDef(MCRDefOf.MCR_BellyLaughingHediff);
-        if (firstHediffOfDef == null)
+        Hediff existing = pawn.health.hediffSet.GetFirstHediffOfDef(MCRDefOf.MCR_BellyLaughingHediff);
+        if (existing == null)
         {
             Hediff hediff = HediffMaker.MakeHediff(MCRDefOf.MCR_BellyLaughingHediff, pawn);
-            HediffComp_Disappears hediffComp_Disappears = hediff.TryGetComp<HediffComp_Disappears>();
-            if (hediffComp_Disappears != null)
+            HediffComp_Disappears disappears = hediff.TryGetComp<HediffComp_Disappears>();
+            if (disappears != null)
             {
-                hediffComp_Disappears.ticksToDisappear = durationTicks;
+                disappears.ticksToDisappear = durationTicks;
             }
 
             pawn.health.AddHediff(hediff);
             return;
         }
 
-        HediffComp_Disappears hediffComp_Disappears2 = firstHediffOfDef.TryGetComp<HediffComp_Disappears>();
-        if (hediffComp_Disappears2 != null)
+        HediffComp_Disappears existingDisappears = existing.TryGetComp<HediffComp_Disappears>();
+        if (existingDisappears != null)
         {
             // An existing laugh is only lengthened. Example: with 200 ticks left, a 600-tick call
             // sets 600; with 900 left, it stays at 900.
-            hediffComp_Disappears2.ticksToDisappear = Mathf.Max(hediffComp_Disappears2.ticksToDisappear, durationTicks);
+            existingDisappears.ticksToDisappear = Mathf.Max(existingDisappears.ticksToDisappear, durationTicks);
         }
     }
 
@@ -90,18 +90,18 @@ public static class BellyLaughUtility
 
         // Collects distinct things within 7 cells, including the centre cell, then keeps only
         // pawns other than the source.
-        foreach (Pawn item in from thing in GenRadial.RadialDistinctThingsAround(sourcePawn.PositionHeld, sourcePawn.MapHeld, 7f, useCenter: true)
+        foreach (Pawn nearbyPawn in from thing in GenRadial.RadialDistinctThingsAround(sourcePawn.PositionHeld, sourcePawn.MapHeld, InfectRadius, useCenter: true)
             select thing as Pawn into otherPawn
             where otherPawn != null && otherPawn != sourcePawn
             select otherPawn)
         {
-            if (CanReceiveBellyLaugh(item))
+            if (CanReceiveBellyLaugh(nearbyPawn))
             {
                 // Pawns already laughing are skipped, so spreading never extends an existing
                 // laugh; each new laugh lasts 600 ticks.
-                if (!item.health.hediffSet.HasHediff(MCRDefOf.MCR_BellyLaughingHediff))
+                if (!nearbyPawn.health.hediffSet.HasHediff(MCRDefOf.MCR_BellyLaughingHediff))
                 {
-                    StartBellyLaugh(item, 600);
+                    StartBellyLaugh(nearbyPawn, 600);
                 }
             }
         }
@@ -123,7 +123,7 @@ public static class BellyLaughUtility
                 pawn.MentalState?.RecoverFromState();
             }
         }
-        else if (!(pawn.MentalStateDef == MCRDefOf.MCR_BellyLaughing))
+        else if (pawn.MentalStateDef != MCRDefOf.MCR_BellyLaughing)
         {
             // Undrafts the pawn and stops its jobs before forcing the state, so the laugh replaces
             // current work. forceWake also wakes a sleeping pawn.
