@@ -53,11 +53,11 @@ public class GameComponent_MoodChainReaction : GameComponent
             _joyousTrait = DefDatabase<TraitDef>.GetNamedSilentFail("Joyous");
         }
 
-        IReadOnlyList<Pawn> allMaps_Spawned = PawnsFinder.AllMaps_Spawned;
+        IReadOnlyList<Pawn> spawnedPawns = PawnsFinder.AllMaps_Spawned;
         int i = 0;
-        while (i < allMaps_Spawned.Count)
+        while (i < spawnedPawns.Count)
         {
-            Pawn pawn = allMaps_Spawned[i];
+            Pawn pawn = spawnedPawns[i];
             // Pawns without a trait set or an ability tracker are skipped entirely, including the
             // hediff step.
             if (pawn?.story?.traits != null && pawn.abilities != null)
@@ -73,15 +73,15 @@ public class GameComponent_MoodChainReaction : GameComponent
 
     private static void EnsureMoodChainHediff(Pawn pawn)
     {
-        HediffDef mCR_MoodChainWatcher = MCRDefOf.MCR_MoodChainWatcher;
+        HediffDef watcherDef = MCRDefOf.MCR_MoodChainWatcher;
         // Non-humanlike pawns and pawns already carrying the watcher are skipped, so repeated
         // scans never add a second copy.
-        if (mCR_MoodChainWatcher == null || pawn.health == null || (pawn.RaceProps == null || !pawn.RaceProps.Humanlike) || pawn.health.hediffSet.GetFirstHediffOfDef(mCR_MoodChainWatcher) != null)
+        if (watcherDef == null || pawn.health == null || (pawn.RaceProps == null || !pawn.RaceProps.Humanlike) || pawn.health.hediffSet.GetFirstHediffOfDef(watcherDef) != null)
         {
             return;
         }
 
-        pawn.health.AddHediff(mCR_MoodChainWatcher);
+        pawn.health.AddHediff(watcherDef);
     }
 
     private static void SyncAbility(Pawn pawn, TraitDef trait, AbilityDef ability)
@@ -94,13 +94,13 @@ public class GameComponent_MoodChainReaction : GameComponent
         // Grants the ability when the trait is present without it and removes it when the ability
         // is present without the trait. A null trait or ability def returns early, so an unloaded
         // def never strips abilities.
-        bool num = pawn.story.traits.HasTrait(trait);
-        bool flag = pawn.abilities.GetAbility(ability) != null;
-        if (num && !flag)
+        bool hasTrait = pawn.story.traits.HasTrait(trait);
+        bool hasAbility = pawn.abilities.GetAbility(ability) != null;
+        if (hasTrait && !hasAbility)
         {
             pawn.abilities.GainAbility(ability);
         }
-        else if (!num && flag)
+        else if (!hasTrait && hasAbility)
         {
             pawn.abilities.RemoveAbility(ability);
         }
