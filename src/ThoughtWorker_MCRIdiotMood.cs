@@ -11,12 +11,12 @@ namespace MoodChainReaction
 	{
 		protected override ThoughtState CurrentStateInternal(Pawn p)
 		{
-			TraitDef namedSilentFail = DefDatabase<TraitDef>.GetNamedSilentFail("MCR_Idiot");
-			if (namedSilentFail == null || ((p != null) ? p.story?.traits : null) == null)
+			TraitDef idiotTrait = DefDatabase<TraitDef>.GetNamedSilentFail("MCR_Idiot");
+			if (idiotTrait == null || p?.story?.traits == null)
 			{
 				return ThoughtState.Inactive;
 			}
-			if (!p.story.traits.HasTrait(namedSilentFail))
+			if (!p.story.traits.HasTrait(idiotTrait))
 			{
 				return ThoughtState.Inactive;
 			}
