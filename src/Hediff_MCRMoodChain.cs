@@ -37,7 +37,6 @@ public class Hediff_MCRMoodChain : HediffWithComps
     public override void Tick()
     {
         base.Tick();
-        Pawn pawn = this.pawn;
         // IsHashIntervalTick offsets the 600-tick interval by each pawn's hash, so pawns do not
         // all scan on the same tick.
         if (pawn == null || !pawn.IsHashIntervalTick(ScanInterval))
@@ -55,9 +54,9 @@ public class Hediff_MCRMoodChain : HediffWithComps
         {
             ScanAndGiveThoughts(pawn);
         }
-        catch (Exception arg)
+        catch (Exception ex)
         {
-            Log.Error($"[MCR][MoodChain] Exception while scanning for {pawn?.LabelShortCap}: {arg}");
+            Log.Error($"[MCR][MoodChain] Exception while scanning for {pawn?.LabelShortCap}: {ex}");
         }
     }
 
@@ -71,65 +70,65 @@ public class Hediff_MCRMoodChain : HediffWithComps
 
         List<Pawn> allHumanlikeSpawned = pawn.Map.mapPawns.AllHumanlikeSpawned;
         DebugLog(pawn, string.Format("Starting scan. Candidates={0}, CurrentMood={1:0.00}", allHumanlikeSpawned.Count, pawn.needs.mood.CurLevelPercentage));
-        int num = 0;
+        int memoryCount = 0;
         for (int i = 0; i < allHumanlikeSpawned.Count; i++)
         {
-            Pawn pawn2 = allHumanlikeSpawned[i];
+            Pawn other = allHumanlikeSpawned[i];
             // Skips the owner, dead or unspawned pawns, and pawns with no mood or mental breaker.
             // The mental breaker is needed for the sad threshold below.
-            if (pawn2 == pawn || pawn2.Dead || !pawn2.Spawned || pawn2.needs?.mood == null || pawn2.mindState?.mentalBreaker == null)
+            if (other == pawn || other.Dead || !other.Spawned || other.needs?.mood == null || other.mindState?.mentalBreaker == null)
             {
                 continue;
             }
 
             // A pawn without a relations tracker counts as opinion 0, which falls in the band that
             // gives no thought.
-            int num2 = pawn.relations?.OpinionOf(pawn2) ?? 0;
-            float curLevelPercentage = pawn2.needs.mood.CurLevelPercentage;
+            int opinion = pawn.relations?.OpinionOf(other) ?? 0;
+            float curLevelPercentage = other.needs.mood.CurLevelPercentage;
             // Example: a minor break threshold of 0.35 makes the other pawn count as sad at mood
             // 0.40 or lower.
-            float num3 = pawn2.mindState.mentalBreaker.BreakThresholdMinor + 0.05f;
-            bool flag = curLevelPercentage >= 0.65f;
-            bool flag2 = curLevelPercentage <= num3;
+            float sadThreshold = other.mindState.mentalBreaker.BreakThresholdMinor + 0.05f;
+            bool isHappy = curLevelPercentage >= 0.65f;
+            bool isSad = curLevelPercentage <= sadThreshold;
             ThoughtDef thoughtDef = null;
             // Happy is checked first, so a pawn that is both happy and sad counts as happy.
             // Opinion bands are 51 and up for a good friend, 10 to 50 for a friend, -51 and below
             // for an enemy, and -50 to -10 for a disliked pawn. Example: opinion 30 with mood 0.70
             // gives MyFriendIsHappy, while opinion 5 gives nothing.
-            if (flag)
+            if (isHappy)
             {
-                if (num2 >= 51)
+                if (opinion >= 51)
                 {
                     thoughtDef = MCRDefOf.MCR_MyGoodFriendIsHappy;
                 }
-                else if (num2 >= 10)
+                else if (opinion >= 10)
                 {
                     thoughtDef = MCRDefOf.MCR_MyFriendIsHappy;
                 }
-                else if (num2 <= -51)
+                else if (opinion <= -51)
                 {
                     thoughtDef = MCRDefOf.MCR_MyEnemyIsHappy;
                 }
-                else if (num2 <= -10)
+                else if (opinion <= -10)
                 {
                     thoughtDef = MCRDefOf.MCR_ADislikableGuyIsHappy;
                 }
             }
-            else if (flag2)
+            else if (isSad)
             {
-                if (num2 >= 51)
+                if (opinion >= 51)
                 {
                     thoughtDef = MCRDefOf.MCR_MyGoodFriendIsSad;
                 }
-                else if (num2 >= 10)
+                else if (opinion >= 10)
                 {
                     thoughtDef = MCRDefOf.MCR_MyFriendIsSad;
                 }
-                else if (num2 <= -51)
+                else if (opinion <= -51)
                 {
                     thoughtDef = MCRDefOf.MCR_MyEnemyIsSad;
                 }
-                else if (num2 <= -10)
+                else if (opinion <= -10)
                 {
                     thoughtDef = MCRDefOf.MCR_ADislikableGuyIsSad;
                 }
@@ -137,30 +136,30 @@ public class Hediff_MCRMoodChain : HediffWithComps
 
             if (thoughtDef == null)
             {
-                DebugLog(pawn, string.Format("Eval {0}: opinion={1}, mood={2:0.00}, happy={3}, sad={4}, thought=null", pawn2.LabelShortCap, num2, curLevelPercentage, flag, flag2));
+                DebugLog(pawn, string.Format("Eval {0}: opinion={1}, mood={2:0.00}, happy={3}, sad={4}, thought=null", other.LabelShortCap, opinion, curLevelPercentage, isHappy, isSad));
                 continue;
             }
 
             MemoryThoughtHandler memories = pawn.needs.mood.thoughts.memories;
-            Thought_MemorySocial thought_MemorySocial2 = null;
+            Thought_MemorySocial before = null;
             foreach (Thought_Memory memory in memories.Memories)
             {
-                if (memory.def == thoughtDef && memory is Thought_MemorySocial thought_MemorySocial && thought_MemorySocial.OtherPawn() == pawn2)
+                if (memory.def == thoughtDef && memory is Thought_MemorySocial thought_MemorySocial && thought_MemorySocial.OtherPawn() == other)
                 {
-                    thought_MemorySocial2 = thought_MemorySocial;
+                    before = thought_MemorySocial;
                     break;
                 }
             }
 
             // An age of -1 marks that no matching memory existed before the call.
-            float num4 = thought_MemorySocial2?.age ?? (-1f);
-            memories.TryGainMemory(thoughtDef, pawn2);
-            Thought_MemorySocial thought_MemorySocial3 = null;
+            float ageBefore = before?.age ?? (-1f);
+            memories.TryGainMemory(thoughtDef, other);
+            Thought_MemorySocial after = null;
             foreach (Thought_Memory memory2 in memories.Memories)
             {
-                if (memory2.def == thoughtDef && memory2 is Thought_MemorySocial thought_MemorySocial && thought_MemorySocial.OtherPawn() == pawn2)
+                if (memory2.def == thoughtDef && memory2 is Thought_MemorySocial thought_MemorySocial && thought_MemorySocial.OtherPawn() == other)
                 {
-                    thought_MemorySocial3 = thought_MemorySocial;
+                    after = thought_MemorySocial;
                     break;
                 }
             }
@@ -168,17 +167,17 @@ public class Hediff_MCRMoodChain : HediffWithComps
             // ADDED means the memory was absent before and present after. REFRESHED means it was
             // present both times and its age dropped. UNCHANGED means it was present after but its
             // age did not drop. REJECTED means it was absent after the call.
-            string text = ((thought_MemorySocial2 == null && thought_MemorySocial3 != null) ? "ADDED" : ((thought_MemorySocial2 == null || thought_MemorySocial3 == null || !(thought_MemorySocial3.age < num4)) ? ((thought_MemorySocial3 != null) ? $"UNCHANGED(age {num4:0.00}->{thought_MemorySocial3.age:0.00})" : "REJECTED(not in list after)") : "REFRESHED"));
+            string result = ((before == null && after != null) ? "ADDED" : ((before == null || after == null || !(after.age < ageBefore)) ? ((after != null) ? $"UNCHANGED(age {ageBefore:0.00}->{after.age:0.00})" : "REJECTED(not in list after)") : "REFRESHED"));
             // Counts every other pawn whose memory is present after the call, whether it was
             // added, refreshed or unchanged.
-            if (thought_MemorySocial3 != null)
+            if (after != null)
             {
-                num++;
+                memoryCount++;
             }
 
-            DebugLog(pawn, $"Eval {pawn2.LabelShortCap}: opinion={num2}, mood={curLevelPercentage:0.00}, happy={flag}, sad={flag2}, thought={thoughtDef.defName}, result={text}");
+            DebugLog(pawn, $"Eval {other.LabelShortCap}: opinion={opinion}, mood={curLevelPercentage:0.00}, happy={isHappy}, sad={isSad}, thought={thoughtDef.defName}, result={result}");
         }
 
-        DebugLog(pawn, $"Scan finished. NewlyAddedMemories={num}");
+        DebugLog(pawn, $"Scan finished. NewlyAddedMemories={memoryCount}");
     }
 }
