@@ -33,21 +33,21 @@ public class Mote_BellyLaughAnimated : MoteAttached
         }
 
         List<Material> list = new List<Material>();
-        int num = Mathf.Max(1, extension.frameStep);
+        int step = Mathf.Max(1, extension.frameStep);
         // With the defaults 0 to 128 and step 2, this tries 65 indices: 0, 2, up to 128. The D2
         // format pads to two digits, so 4 becomes "04" while 128 stays "128". Missing textures are
         // skipped, so the list may be shorter.
-        for (int i = extension.startFrameIndex; i <= extension.endFrameIndex; i += num)
+        for (int i = extension.startFrameIndex; i <= extension.endFrameIndex; i += step)
         {
-            Texture2D val = ContentFinder<Texture2D>.Get(extension.framePathPrefix + i.ToString("D2"), false);
-            if ((Object)val != (Object)null)
+            Texture2D texture = ContentFinder<Texture2D>.Get(extension.framePathPrefix + i.ToString("D2"), false);
+            if (texture != null)
             {
-                Material item = new Material(ShaderDatabase.Transparent)
+                Material material = new Material(ShaderDatabase.Transparent)
                 {
-                    mainTexture = val,
+                    mainTexture = texture,
                     color = Color.white
                 };
-                list.Add(item);
+                list.Add(material);
             }
         }
 
@@ -57,17 +57,17 @@ public class Mote_BellyLaughAnimated : MoteAttached
     private Material CurrentFrameMaterial()
     {
         EnsureFramesLoaded();
-        if (extension == null || !CachedFrameMatsByDef.TryGetValue(def, out var value) || value.Count == 0)
+        if (extension == null || !CachedFrameMatsByDef.TryGetValue(def, out var frames) || frames.Count == 0)
         {
             return null;
         }
 
-        float num = Mathf.Max(0.01f, extension.animationDurationSeconds);
-        float num2 = Mathf.Clamp01(AgeSecs / num);
+        float duration = Mathf.Max(0.01f, extension.animationDurationSeconds);
+        float progress = Mathf.Clamp01(AgeSecs / duration);
         // Example: with 65 frames and 3.2 seconds, an age of 1.6 seconds gives progress 0.5 and
         // frame floor(32.5) = 32. From 3.2 seconds on, the last frame holds.
-        int num3 = Mathf.Clamp(Mathf.FloorToInt(num2 * (float)value.Count), 0, value.Count - 1);
-        return value[num3];
+        int frame = Mathf.Clamp(Mathf.FloorToInt(progress * frames.Count), 0, frames.Count - 1);
+        return frames[frame];
     }
 
     protected override void DrawAt(Vector3 drawLoc, bool flip = false)
@@ -83,7 +83,7 @@ public class Mote_BellyLaughAnimated : MoteAttached
         exactPosition = drawLoc;
         exactRotation = 0f;
         Material material = CurrentFrameMaterial();
-        if ((Object)material == (Object)null)
+        if (material == null)
         {
             base.DrawAt(drawLoc, flip);
         }
