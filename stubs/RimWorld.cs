@@ -78,7 +78,7 @@ public class Thought_Memory
 {
     public ThoughtDef def;
 
-    public Pawn pawn, otherPawn;
+    public Pawn otherPawn;
 
     public int age;
 
@@ -98,11 +98,7 @@ public class Thought_MemorySocial : Thought_Memory
 
 public class MemoryThoughtHandler
 {
-    private readonly Pawn pawn;
-
     public readonly List<Thought_Memory> Memories = new List<Thought_Memory>();
-
-    public MemoryThoughtHandler(Pawn pawn) => this.pawn = pawn;
 
     public void TryGainMemory(ThoughtDef def, Pawn otherPawn = null)
     {
@@ -115,7 +111,6 @@ public class MemoryThoughtHandler
 
         Thought_Memory thought = (Thought_Memory)Activator.CreateInstance(def.thoughtClass);
         thought.def = def;
-        thought.pawn = pawn;
         thought.otherPawn = otherPawn;
         Memories.Add(thought);
     }
@@ -136,7 +131,7 @@ public class ThoughtHandler
     public ThoughtHandler(Pawn pawn)
     {
         this.pawn = pawn;
-        memories = new MemoryThoughtHandler(pawn);
+        memories = new MemoryThoughtHandler();
     }
 
     public List<ThoughtDef> ActiveSituationalThoughts => DefDatabase<ThoughtDef>.AllDefs.Where(def => def.Worker?.CurrentState(pawn).Active ?? false).ToList();

@@ -347,8 +347,6 @@ public class Game
             .Select(type => (GameComponent)Activator.CreateInstance(type, this)).ToList();
     }
 
-    public T GetComponent<T>() where T : GameComponent => components.OfType<T>().FirstOrDefault();
-
     public void Tick(int ticks = 1)
     {
         for (int i = 0; i < ticks; i++)
